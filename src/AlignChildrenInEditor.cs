@@ -1,0 +1,9 @@
+using UnityEngine;
+
+#if UNITY_EDITOR
+[ExecuteInEditMode()]
+#endif
+public class AlignChildrenInEditor : MonoBehaviour
+{
+
+}
