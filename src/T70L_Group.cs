@@ -22,6 +22,24 @@ public class T70L_Group : T70L_Process
 		internal set;
 	}
 
+	public T70L_Group Set_OnProgress(System.Action<float> callback)
+	{
+		onProgress = callback;
+		return this;
+	}
+
+	public T70L_Group Set_OnComplete(System.Action<Dictionary<string, object>> callback)
+	{
+		onComplete = data => callback((Dictionary<string, object>)data);
+		return this;
+	}
+
+	public T70L_Group Set_OnError(System.Action<string> callback)
+	{
+		onError = callback;
+		return this;
+	}
+
 	public static T70L_Group GetGroup(string groupName)
 	{
 		T70L_Group r = null;
