@@ -57,6 +57,11 @@ public class T70L_Group : T70L_Process
 			groupName = groupName
 		};
 
+		if (!string.IsNullOrEmpty(groupName))
+		{
+			groupMap[groupName] = newGroup;
+		}
+
 		var last = openedGroups.Count-1;
 		if (last >= 0)
 		{
