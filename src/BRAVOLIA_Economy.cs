@@ -124,7 +124,7 @@ public class BRAVOLIA_EconomyT<T> : BRAVOLIA_Economy where T : BRAVOLIA_Economy,
         .Set_OnComplete(data =>
         {   
             WriteToCache(data, resourceId);
-            Parse(data);
+            if (Parse(data)) _origin = ConfigOrigin.Remote;
             
         })
         .Set_OnError(e =>
@@ -134,8 +134,8 @@ public class BRAVOLIA_EconomyT<T> : BRAVOLIA_Economy where T : BRAVOLIA_Economy,
         });
         loader.priority = 100;
 
-        // Runs after CONFIG_TIMEOUT and is skipped only if a local or bundled copy already set
-        // _origin.
+        // Runs after CONFIG_TIMEOUT and is skipped only if the remote, a local or a bundled copy
+        // already set _origin.
         gc.Async.Call(() =>
         {
             if (_origin != ConfigOrigin.None)
@@ -155,6 +155,7 @@ public class BRAVOLIA_EconomyT<T> : BRAVOLIA_Economy where T : BRAVOLIA_Economy,
             // their current ones; _isReady stays false on failure.
             JsonUtility.FromJsonOverwrite(content, _api);
             _isReady = true;
+            if (OnReady != null) OnReady();
             return true;
         }
         catch (Exception e)
