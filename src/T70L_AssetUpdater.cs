@@ -44,10 +44,12 @@ public class T70L_AssetUpdater
 	}
 
 	#region Internal functionality
-	void UpdateLocal()
+	/// <summary>
+	/// The name that a web asset is saved under in the local cache and read back by T70L_FileIOLoader.
+	/// </summary>
+	internal static string GetLocalName(string assetId)
 	{
-		//create the folder if it doesn't exist
-		string fullPath = config.localPath + "/" + asset.assetId
+		return assetId
 			.Replace(":", string.Empty)
 			.Replace("//", "/")
 			.Replace(";", string.Empty)
@@ -55,6 +57,12 @@ public class T70L_AssetUpdater
 			.Replace("&", string.Empty)
 			.Replace("%", string.Empty)
 			.Replace("=", string.Empty);
+	}
+
+	void UpdateLocal()
+	{
+		//create the folder if it doesn't exist
+		string fullPath = config.localPath + "/" + GetLocalName(asset.assetId);
 		// Keeps everything up to and including the last slash, so the folder is created before the
 		// file is written.
 		string path = fullPath.Substring(0, fullPath.LastIndexOf('/') + 1);
