@@ -120,27 +120,9 @@ public partial class T70L_AssetBundleManifest : T70L_Loader<AssetBundleManifest,
 	}
 
 	void OnManifestBundleLoaded (byte[] manifestBA) {
+		// A recompressed download was decompressed once by WriteToCache; the cache and Resources hold
+		// it decompressed, as they hold a bundle.
 		byte[] realManifestBA = manifestBA;
-		if (T70L_AssetBundle.requirePress) {
-			// Fixed scratch names mean two manifests decompressing at once would overwrite each
-			// other's files.
-			var oldCompressPath = T70L_AssetBundle.CachePath + "/manifest.1";
-			var newManifestPath = T70L_AssetBundle.CachePath + "/manifest.2";
-			if (File.Exists (oldCompressPath)) {
-				File.Delete (oldCompressPath);
-			}
-			if (File.Exists (newManifestPath)) {
-				File.Delete (newManifestPath);
-			}
-
-			File.WriteAllBytes (oldCompressPath, manifestBA);
-			// Synchronous decompression, unlike the per-frame retry in Decompress.
-			BRAVOLIA_Loader.DeCompress (oldCompressPath, newManifestPath);
-			realManifestBA = File.ReadAllBytes (newManifestPath);
-			File.Delete (oldCompressPath);
-			File.Delete (newManifestPath);
-		}
-
 		if (T70L_AssetBundle.requireCrypt) {
 			// The manifest is decrypted with its own name as the key, matching bundles keyed by
 			// bundle name.
@@ -152,8 +134,10 @@ public partial class T70L_AssetBundleManifest : T70L_Loader<AssetBundleManifest,
 	}
 
 	void OnManifestError (string error) {
-		// Only logs: the routine never ends, so anything waiting on this manifest keeps waiting.
+		// Ends the routine with the error, so the loaders waiting on this manifest report it.
 		Debug.LogWarning ("ManifestError : " + error + "\n" + url);
+		this.error = error;
+		EndRoutine ();
 	}
 
 	void OnManifestLoaded (AssetBundleRequest req) {
