@@ -52,10 +52,10 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		public Shader shader { get; private set; }
 		public Color color = new Color(1f, 1f, 1f);
 
-		public Material(Shader shader) { this.shader = shader; }
+		// Nothing is rendered, so the shader is not kept.
+		public Material(Shader shader) { }
 	}
 
 	public class Renderer : Component
