@@ -120,19 +120,22 @@ public class BundleTests : IDisposable
     }
 
     [Fact]
-    public void ANewManifest_removesTheCachedBundlesItNoLongerLists_andKeepsOtherFiles()
+    public void ANewManifest_removesTheCachedBundlesNoManifestLists_andKeepsThoseOfCachedManifests_andOtherFiles()
     {
         var kept = NewHash();
+        var otherGroups = NewHash();
         var stale = T70L_AssetBundle.GetBundleCachePath(NewHash());
         var economy = T70L_AssetBundle.CachePath + "economy";
         var other = T70L_AssetBundle.CachePath + "notes.txt";
-        foreach (var path in new[] { stale, economy, other, T70L_AssetBundle.GetBundleCachePath(kept) })
+        foreach (var path in new[] { stale, economy, other, T70L_AssetBundle.GetBundleCachePath(kept), T70L_AssetBundle.GetBundleCachePath(otherGroups) })
             File.WriteAllText(path, "x");
+        File.WriteAllBytes(T70L_AssetBundle.GetBundleCachePath("gems"), Manifest("gems", "ruby", otherGroups));
         Serve("clean", Manifest("clean", "keep", kept));
 
         Load<string>("clean:absent|x");
         Assert.False(File.Exists(stale));
         Assert.True(File.Exists(economy) && File.Exists(other));
         Assert.True(T70L_AssetBundle.HasCache(kept) && T70L_AssetBundle.HasCache("clean"));
+        Assert.True(T70L_AssetBundle.HasCache(otherGroups));
     }
 }

@@ -130,6 +130,8 @@ namespace UnityEngine
 			byte[] data;
 			return new AssetBundleRequest { asset = entries.TryGetValue(name, out data) ? Asset.FromBytes(data, name, type) : null };
 		}
+
+		public void Unload(bool unloadAllLoadedObjects) { entries.Clear(); }
 	}
 
 	// The entry "assetbundlemanifest" of a bundle: one line a bundle, its name and its hash.
