@@ -123,6 +123,9 @@ public class BRAVOLIA_EconomyT<T> : BRAVOLIA_Economy where T : BRAVOLIA_Economy,
         var loader = BRAVOLIA_Loader.Load_Web<string>(url)
         .Set_OnComplete(data =>
         {   
+            // Only text that reads as the config is cached, so a broken download keeps the last good
+            // copy, also when it arrives after the timeout.
+            try { JsonUtility.FromJson<T>(data); } catch (Exception e) { Debug.LogWarning(e); return; }
             WriteToCache(data, resourceId);
             if (Parse(data)) _origin = ConfigOrigin.Remote;
             

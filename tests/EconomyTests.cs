@@ -18,6 +18,7 @@ public class EconomyTests
     public class Remote : Economy<Remote> { }
     public class FailingCached : Economy<FailingCached> { }
     public class FailingBundled : Economy<FailingBundled> { }
+    public class NotJsonRemote : Economy<NotJsonRemote> { }
     public class Silent : Economy<Silent> { }
     public class NotJson : Economy<NotJson> { }
 
@@ -61,17 +62,21 @@ public class EconomyTests
     }
 
     [Fact]
-    public void RemoteFailing_usesTheCachedCopy_elseTheBundledOne()
+    public void RemoteFailingOrNotJson_usesTheCachedCopy_elseTheBundledOne()
     {
         using (var server = new TestServer())
         {
             FailingCached.url = FailingBundled.url = server.Url + "missing";
             Files(FailingCached.resource = "eco_cached", "{\"coins\": 7}", "{\"coins\": 9}");
             Files(FailingBundled.resource = "eco_fallback", "{\"coins\": 7}");
+            server.Add("/economy", "coins: 42");
+            NotJsonRemote.url = server.Url + "economy";
+            Files(NotJsonRemote.resource = "eco_notjson", "{\"coins\": 7}", "{\"coins\": 9}");
 
-            Assert.True(Scene.Until(() => FailingCached.isReady && FailingBundled.isReady));
+            Assert.True(Scene.Until(() => FailingCached.isReady && FailingBundled.isReady && NotJsonRemote.isReady));
             Assert.Equal(9, FailingCached.Api.coins);
             Assert.Equal(7, FailingBundled.Api.coins);
+            Assert.Equal(9, NotJsonRemote.Api.coins);
         }
     }
 
