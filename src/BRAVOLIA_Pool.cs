@@ -246,6 +246,7 @@ public class BRAVOLIA_Pool : MonoBehaviour
             if (!base.PrewarmOne()) return false;
             // The clone just added by the base call is the last item in the list.
             GameObject g = pool[pool.Count - 1];
+            if (autoActive) g.SetActive(false);
             g.transform.SetParent(poolTransform, false);
             return true;
         }
@@ -300,11 +301,14 @@ public class BRAVOLIA_Pool : MonoBehaviour
             if (p is PoolPrefab)
             {
                 GameObject go = (p as PoolPrefab).Get();
-                // The object is already taken from the pool even when the component is missing, so
-                // the caller gets null while the object stays out.
+                // When the component is missing the object goes back to the pool and the caller gets
+                // null.
                 T comp = go.GetComponent<T>();
                 if (comp == null)
+                {
                     Debug.LogWarning("Component <" + typeof(T) + "> did not attached to prefab! poolId=" + poolId);
+                    (p as PoolPrefab).Return(go);
+                }
                 return comp;
             }
             else Debug.LogWarning("Pool with id <" + poolId + ">  is not a prefab pool!");

@@ -11,7 +11,6 @@ public class PoolTests
     static PoolTests()
     {
         var bullet = new GameObject("bullet");
-        bullet.SetActive(false);
         bullets = new BRAVOLIA_Pool.PoolPrefab { id = "bullets", bluePrint = bullet, prewarm = 3, autoActive = true, autoParent = true, poolTransform = holder.transform };
         var enemy = new GameObject("enemy");
         enemy.AddComponent<Renderer>();
@@ -24,6 +23,7 @@ public class PoolTests
     {
         Scene.Frames(3);
         Assert.Equal(3, bullets.pool.Count);
+        Assert.All(bullets.pool, b => Assert.False(b.activeSelf));
         Assert.Same(holder.transform, bullets.pool[0].transform.parent);
 
         var go = BRAVOLIA_Pool.GetPrefab("bullets");
