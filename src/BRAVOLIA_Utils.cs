@@ -274,8 +274,8 @@ public static class BRAVOLIA_Utils
         if (t == typeof(string))
             return (T)(object)value;
 
-        // Commas are stripped before numeric parsing, so "1,000" reads as 1000; parsing uses the
-        // current culture.
+        // Commas are stripped before numeric parsing, so "1,000" reads as 1000; decimals take a
+        // period on every device, whatever its culture.
         value = value.Replace(",", System.String.Empty);
 
         if (t == typeof(int))
@@ -317,7 +317,7 @@ public static class BRAVOLIA_Utils
         if (t == typeof(float))
         {
             float v;
-            if (float.TryParse(value, out v))
+            if (float.TryParse(value, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out v))
                 return (T)(object)v;
             Debug.LogWarning("Parse fail! - invalid value " + value + " of type " + t);
             return defaultValue;
@@ -326,7 +326,7 @@ public static class BRAVOLIA_Utils
         if (t == typeof(double))
         {
             double v;
-            if (double.TryParse(value, out v))
+            if (double.TryParse(value, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out v))
                 return (T)(object)v;
             Debug.LogWarning("Parse fail! - invalid value " + value + " of type " + t);
             return defaultValue;
@@ -335,7 +335,7 @@ public static class BRAVOLIA_Utils
         if (t == typeof(decimal))
         {
             decimal v;
-            if (decimal.TryParse(value, out v))
+            if (decimal.TryParse(value, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out v))
                 return (T)(object)v;
             Debug.LogWarning("Parse fail! - invalid value " + value + " of type " + t);
             return defaultValue;

@@ -41,8 +41,8 @@ public class UtilsTests
     [Fact]
     public void TSV_skipsTheHeaderShortLinesEmptyAndRepeatedKeys_andTrySetParsesOrKeepsTheTarget()
     {
-        var dict = BRAVOLIA_Utils.TSV_2_Dictionary("key\tvalue\ngold\t1,000\nshort\n\tnokey\ngold\t5\nname\tBob\nbad\tx1\n");
-        Assert.Equal(new Dictionary<string, string> { { "gold", "1,000" }, { "name", "Bob" }, { "bad", "x1" } }, dict);
+        var dict = BRAVOLIA_Utils.TSV_2_Dictionary("key\tvalue\ngold\t1,000\nshort\n\tnokey\ngold\t5\nname\tBob\nbad\tx1\nrate\t1.5\n");
+        Assert.Equal(new Dictionary<string, string> { { "gold", "1,000" }, { "name", "Bob" }, { "bad", "x1" }, { "rate", "1.5" } }, dict);
 
         int gold = 0, bad = 7, missing = 3;
         Assert.Equal(1000, dict.TrySet("gold", ref gold));
@@ -50,6 +50,10 @@ public class UtilsTests
         dict.TrySet("bad", ref bad);
         dict.TrySet("missing", ref missing);
         Assert.Equal((7, 3), (bad, missing));
+
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        float rate = 0;
+        Assert.Equal(1.5f, dict.TrySet("rate", ref rate));
     }
 
     public class Save
