@@ -120,9 +120,10 @@ public class T70L_Group : T70L_Process
 
 	internal void AddLoadedContent(string url, object data)
 	{
-		// loadedDict is created only when the group completes, so this throws before then and on
-		// duplicate urls.
-		loadedDict.Add(url, data);
+		// Content added while the group is open is kept for its completion; a repeated url keeps the
+		// last data.
+		if (loadedDict == null) loadedDict = new Dictionary<string, object>();
+		loadedDict[url] = data;
 	}
 
 	internal override void OnChildrenStatus(T70L_Process d)
@@ -164,15 +165,15 @@ public class T70L_Group : T70L_Process
 				if (_wLoaded == _wTotal)
 				{
 					TriggerOnProgress(false, 0);
-					loadedDict = new Dictionary<string, object>();
+					if (loadedDict == null) loadedDict = new Dictionary<string, object>();
 					foreach (var pair in _children)
 					{
 						var asset = pair.Key as T70L_Asset;
 						if (asset != null)
 						{
-							// Keys use localId when set, else assetId; two children with the same
-							// key make Add throw.
-							loadedDict.Add(asset.localId ?? asset.assetId, asset.loadedData);
+							// Keys use localId when set, else assetId; of two children with the same
+							// key the last one's data is kept.
+							loadedDict[asset.localId ?? asset.assetId] = asset.loadedData;
 						}
 					}
 					TriggerOnComplete(loadedDict);

@@ -163,6 +163,7 @@ public class LoaderTests
             .Set_OnError(e => outerError = e);
         BRAVOLIA_Loader.Load<string>("texts/hello", T70L_AssetLocation.Resources).localId = "greeting";
         BRAVOLIA_Loader.Load<byte[]>("texts/hello.txt", T70L_AssetLocation.Resources);
+        T70L_Group.AddLoaded("score", 3);
         string innerError = null;
         T70L_Group.BeginGroup().Set_OnError(e => innerError = e);
         BRAVOLIA_Loader.Load<string>("texts/missing", T70L_AssetLocation.Resources);
@@ -176,7 +177,7 @@ public class LoaderTests
         Assert.Null(outerError);
         Assert.Equal(1f, progress);
         var loaded = Assert.Single(completions);
-        Assert.Equal(new[] { "greeting", "texts/hello.txt" }, loaded.Keys);
+        Assert.Equal(new[] { "score", "greeting", "texts/hello.txt" }, loaded.Keys);
         Assert.Equal("hello", loaded["greeting"]);
 
         string failed = null;
