@@ -15,7 +15,7 @@ public class T70L_FileIOLoader : T70L_Loader
 
     internal override IEnumerator Load()
     {
-        var url = asset.assetId.StartsWith("file://") ? asset.assetId : (asset.basePath + T70L_AssetUpdater.GetLocalName(asset.assetId));
+        var url = asset.assetId.StartsWith("file://") ? new Uri(asset.assetId).LocalPath : (asset.basePath + T70L_AssetUpdater.GetLocalName(asset.assetId));
         asset.url = url;
         asset.log.url = url;
         var typeT = asset.typeT;

@@ -104,14 +104,16 @@ public class LoaderTests
     }
 
     [Fact]
-    public void StreamingAssets_readItsFolder_andResourcesAnswerWhenTheWebFails()
+    public void StreamingAssets_readItsFolder_aFileUrlReadsLocally_andResourcesAnswerWhenTheWebFails()
     {
-        Scene.Write(Path.Combine(Application.streamingAssetsPath, "s.txt"), "streamed");
+        var streamed = Path.Combine(Application.streamingAssetsPath, "s.txt");
+        Scene.Write(streamed, "streamed");
         Scene.Write(Path.Combine(Scene.Resources, "texts", "fallback.txt"), "embedded");
         using (var server = new TestServer())
         {
             Scene.Config(new T70L_Config { urlConfig = Urls(server.Url) });
             Assert.Equal("streamed", Load<string>("s.txt", T70L_AssetLocation.StreamingAssets).data);
+            Assert.Equal("streamed", Load<string>(new Uri(streamed).AbsoluteUri, T70L_AssetLocation.Local).data);
             Assert.Equal("embedded", Load<string>("texts/fallback", T70L_AssetLocation.Web | T70L_AssetLocation.Resources).data);
             Assert.Equal(1, server.Requests("/texts/fallback"));
         }
