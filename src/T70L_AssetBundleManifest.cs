@@ -130,6 +130,10 @@ public partial class T70L_AssetBundleManifest : T70L_Loader<AssetBundleManifest,
 		}
 
 		var ab = AssetBundle.LoadFromMemory (realManifestBA);
+		if (ab == null) {
+			OnManifestError ("Not an AssetBundle");
+			return;
+		}
 		new T70L_AsyncOperation<AssetBundleRequest> (ab.LoadAssetAsync<AssetBundleManifest> ("assetbundlemanifest"), OnManifestLoaded);
 	}
 

@@ -75,6 +75,8 @@ public class BundleTests : IDisposable
         Assert.Contains("not in the manifest", Load<string>("grp:items|hello").error);
         Assert.Contains("not in AssetBundle", Load<string>("items|nope").error);
         Assert.Contains("Load Manifest error", Load<string>("unknown:items|hello").error);
+        Serve("broken", Encoding.UTF8.GetBytes("not a manifest"));
+        Assert.Contains("Load Manifest error", Load<string>("broken:items|hello").error);
     }
 
     [Fact]
