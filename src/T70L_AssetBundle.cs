@@ -151,7 +151,7 @@ public class T70L_AssetBundle : T70L_Loader<AssetBundle, T70L_AssetBundle> {
 
 	internal static string GetBundleStreamingPath (string id, string hash) {
 		var path = Application.streamingAssetsPath;
-		return ( string.Format ("{0}ab/{1}{2}", path, hash, GetCacheExtension (mode)));
+		return ( string.Format ("{0}/ab/{1}{2}", path, hash, GetCacheExtension (mode)));
 	}
 
 	internal static string GetBundleCachePath (string hash) {
@@ -224,7 +224,9 @@ public class T70L_AssetBundle : T70L_Loader<AssetBundle, T70L_AssetBundle> {
 	internal void LoadFromBytes (byte[] bytes) {
 
 		if (bytes == null || bytes.Length == 0) {
-			Debug.LogWarning ("LoadFromBytes error - bytes is null or empty!");
+			error = "LoadFromBytes error - bytes is null or empty!";
+			Debug.LogWarning (error);
+			EndRoutine ();
 			return;
 		}
 

@@ -98,6 +98,7 @@ public class BundleTests : IDisposable
         File.WriteAllBytes(Path.Combine(Scene.Resources, "ab", embedded + ".bytes"), Encrypted("embedded", Zip("e", "E")));
         Assert.Equal("E", Load<string>("cache3:embedded|e").data);
         Assert.Equal(0, server.Requests(PathOf("cache3")) + server.Requests(PathOf("embedded")));
+        Assert.Equal(Path.Combine(Application.streamingAssetsPath, "ab", embedded + ".c"), T70L_AssetBundle.GetBundleStreamingPath("embedded", embedded));
     }
 
     static byte[] Gzip(byte[] data)
