@@ -28,7 +28,9 @@ public class T70L_Cache
 		// The list holds strong references, so items in it stay alive; dropped ones remain only as
 		// weak entries.
 		int i = list.IndexOf(obj);
-		if (i == list.Count - 1)
+		// Nothing to do for the most recent entry, or in a cache of size 0, which holds no strong
+		// references.
+		if ((i != -1 && i == list.Count - 1) || size <= 0)
 			return;
 
 		if (i == -1)
